@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.InputSystem;
+using UnityEngine.UIElements;
+using UnityEngine.SceneManagement;
+using System;
+using System.Linq;
+
+public class spawner : MonoBehaviour
+{
+    [SerializeField] private GameObject player;
+    [SerializeField] private PlayerInput input;
+    [SerializeField] private InputActionAsset inputactions;
+    [SerializeField] private Color[] colors;
+
+    private IDisposable listener;
+    private GameObject playbutton;
+    bool menu = true;
+
+    void Start()
+    {
+        // With no players yet, all eight colour indices are returned to the pool.
+        if (manager.players == 0)
+        {
+            List<int> defcolors = new List<int>();
+            defcolors.Add(0);
+            defcolors.Add(1);
+            defcolors.Add(2);
+            defcolors.Add(3);
+            defcolors.Add(4);
+            defcolors.Add(5);
+            defcolors.Add(6);
+            defcolors.Add(7);
+
+            manager.colorsavailable = defcolors;
+        }
+
+        listener = InputSystem.onEvent
+            .Where(e => e.HasButtonPress())
+            .Call(eventPtr =>
+            {
+                foreach (var button in eventPtr.GetAllButtonPresses())
+                {
+                    OnButtonPressed(button);
+                }
+            });
+
+        SceneManager.sceneLoaded += OnSceneWasChanged;
+        playbutton = GameObject.FindGameObjectWithTag("playbutton");
+    }
+
+    private void OnButtonPressed(InputControl button)
+    {
+        if (!menu || playbutton.GetComponent<playbutton>().intutorial)
+        {
+            return;
+        }
+
+        var device = button.device;
+
+        // A gamepad already paired to a player cannot join twice; keyboards are instead checked
+        // per control scheme, so several schemes can share one keyboard.
+        if (device is not Keyboard && PlayerInput.FindFirstPairedToDevice(device) != null)
+        {
+            return;
+        }
+
+        foreach (var map in player.GetComponentInChildren<PlayerInput>().actions.actionMaps)
+        {
+            foreach (var binding in map.bindings)
+            {
+                if (InputControlPath.TryFindControl(device, binding.effectivePath) == button)
+                {
+                    var controlScheme = inputactions.controlSchemes.FirstOrDefault(c =>
+                            InputBinding.MaskByGroup(c.bindingGroup).Matches(binding));
+                    // Bindings outside every control scheme are skipped.
+                    if (controlScheme == default)
+                    {
+                        continue;
+                    }
+
+                    if (device is Keyboard && PlayerInput.all.Any(p => p.currentControlScheme == controlScheme.name))
+                    {
+                        continue;
+                    }
+
+                    PlayerInput spawnedplayer = PlayerInput.Instantiate(player, -1, controlScheme.name, -1, device);
+                    GameObject spawnedplayerobj = spawnedplayer.gameObject;
+                    player script = spawnedplayerobj.GetComponent<player>();
+
+                    // The exclusive upper bound of Count - 1 means the last index in the pool is
+                    // never picked while more than one remains; with one left, Range(0, 0) returns
+                    // 0.
+                    int color = manager.colorsavailable[UnityEngine.Random.Range(0, manager.colorsavailable.Count - 1)];
+                    // Taken out of the pool so two players never share a colour.
+                    manager.colorsavailable.Remove(color);
+                    script.playercolor = colors[color];
+                    script.colorindex = color;
+
+                    // A join press that was bound to dash also dashes right away.
+                    if (binding.action == "dash")
+                    {
+                        script.OnDash();
+                    }
+
+                    playbutton.SendMessage("AddPlayer");
+                }
+            }
+        }
+    }
+
+    private void OnSceneWasChanged(Scene scene, LoadSceneMode loadSceneMode)
+    {
+        // Joining is allowed only in scene 0, so the play button is looked up again after each
+        // reload of that scene.
+        menu = manager.sceneID == 0;
+        if (menu)
+        {
+            playbutton = GameObject.FindGameObjectWithTag("playbutton");
+        }
+    }
+}
