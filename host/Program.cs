@@ -74,8 +74,8 @@ public static class Program
             var text = o.GetComponent<TextMeshPro>();
             var sprite = o.GetComponent<SpriteRenderer>();
             Vector3 p = o.transform.position, s = o.transform.localScale;
-            var line = FormattableString.Invariant($"{Name(o)} ({p.x:0.00}, {p.y:0.00})")
-                + (s.x == 1 && s.y == 1 ? "" : FormattableString.Invariant($" scale ({s.x:0.00}, {s.y:0.00})"));
+            var scale = FormattableString.Invariant($" scale ({s.x:0.00}, {s.y:0.00})");
+            var line = FormattableString.Invariant($"{Name(o)} ({p.x:0.00}, {p.y:0.00})") + (scale == " scale (1.00, 1.00)" ? "" : scale);
             if (text?.enabled == true) screen.WriteLine($"{line} \"{text.text.Replace("\n", "\\n")}\" {Hex(text.color)}");
             else if (sprite?.enabled == true) screen.WriteLine($"{line} {Hex(sprite.color)}");
         }
@@ -134,7 +134,7 @@ public static class Program
         var playbutton = Make("playbutton", 0, 3.5f, tag: "playbutton");
         var blackscreen = Add<SpriteRenderer>(Make("blackscreen", 0, 0), new { color = new Color(0, 0, 0, 0) });
         var removebutton = Make("removebutton", 0, -3, tag: "removebutton");
-        Add<Collider2D>(removebutton, new { size = new Vector2(4, 1.5f) });
+        Add<Collider2D>(removebutton, new { size = new Vector2(6, 1.5f) });
         Add<removebutton>(removebutton, new
         {
             playbutton, sr = Add<SpriteRenderer>(removebutton, new { color = new Color(0.8f, 0.2f, 0.2f) }), pulsetime = 0.5f, pulsecolor = Color.white,
@@ -143,13 +143,13 @@ public static class Program
         instructions.SetActive(false);
         Add<TextMeshPro>(instructions, new { text = "Collect critters on the beat; after the drop, dash into rivals to steal them." });
         var continuebutton = Make("continuebutton", 0, -3, instructions.transform);
-        Add<Collider2D>(continuebutton, new { size = new Vector2(4, 1.5f), isTrigger = true });
+        Add<Collider2D>(continuebutton, new { size = new Vector2(6, 1.5f), isTrigger = true });
         Add<continuebutton>(continuebutton, new
         {
             blackscreen, sr = Add<SpriteRenderer>(continuebutton, new { color = new Color(0.2f, 0.8f, 0.2f) }), pulsetime = 1f, pulsecolor = Color.white,
             musica = music, sceneID = 1, scenename = "maingame", deactivatetutorial = true,
         });
-        Add<Collider2D>(playbutton, new { size = new Vector2(6, 4), isTrigger = true });
+        Add<Collider2D>(playbutton, new { size = new Vector2(6, 5), isTrigger = true });
         Add<playbutton>(playbutton, new
         {
             sr = Add<SpriteRenderer>(playbutton, new { color = new Color(0.5f, 0.5f, 0.5f) }), pulsetime = 0.5f, pulsecolor = Color.white,

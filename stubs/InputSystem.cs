@@ -103,8 +103,8 @@ namespace UnityEngine.InputSystem
 
     public static class InputSystem
     {
-        static readonly List<Observer> observers = new();
-        static readonly Queue<(InputControl control, object value)> queue = new();
+        static List<Observer> observers = new();
+        static Queue<(InputControl control, object value)> queue = new();
 
         public static Observer onEvent => new();
 
