@@ -141,7 +141,6 @@ public static class Program
         });
         var instructions = Make("instructions", 0, 0);
         instructions.SetActive(false);
-        Add<TextMeshPro>(instructions, new { text = "Collect critters on the beat; after the drop, dash into rivals to steal them." });
         var continuebutton = Make("continuebutton", 0, -3, instructions.transform);
         Add<Collider2D>(continuebutton, new { size = new Vector2(6, 1.5f), isTrigger = true });
         Add<continuebutton>(continuebutton, new

@@ -23,7 +23,6 @@ namespace UnityEngine.InputSystem
 {
     public class InputControl
     {
-        public string name;
         public InputDevice device;
         internal object value = 0f;
         internal bool pressed => value is float f && f >= 0.5f;
@@ -37,7 +36,7 @@ namespace UnityEngine.InputSystem
         protected InputDevice(string layout, IEnumerable<string> names)
         {
             this.layout = layout;
-            foreach (var name in names) controls[name] = new InputControl { name = name, device = this };
+            foreach (var name in names) controls[name] = new InputControl { device = this };
         }
 
         public InputControl this[string name] => controls.GetValueOrDefault(name);

@@ -258,7 +258,7 @@ namespace UnityEngine
     {
         public const float FrameTime = 1f / 60;
         public static double realtime;
-        public static List<GameObject> objects = new();
+        internal static List<GameObject> objects = new();
         public static Dictionary<string, Action> scenes = new();
         internal static bool loading;
         internal static string sceneToLoad;

@@ -187,6 +187,7 @@ public class GameTests
         var screens = Play(3, Steal);
         Assert.Contains("gameender (0.00, 2.00) \"Finish!\"", screens[6]);
         Assert.Equal(1, manager.players);
+        Assert.DoesNotContain("rip", screens[6]);
         Assert.StartsWith("endscreen", screens[7]);
         Assert.Contains("details (-7.10, 1.00) \"# - 10, KDR - 4:0,\\nLast One Standing!\"", screens[7]);
         Assert.Contains("details (-2.43, 1.00) \"# - 0, KDR - 0:4,\\nSeconds Survived - 22.40\"", screens[7]);
