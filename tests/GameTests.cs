@@ -17,8 +17,8 @@ public class GameTests
         + "wait 0.6\npress keyboard a\npress keyboard leftArrow\nwait 1\nwait 2";
     // The first player steers down into the continue button; "maingame" is loaded at 5.8 s, its music starts at 7.16 s.
     const string Maingame = Tutorial + "\nrelease keyboard a\nwait 2.1\nrelease keyboard leftArrow";
-    // With seed 3 the two avatars still overlap after the drop: the first player's dash takes all four of the
-    // second's, which ends the round at 29.5 s and loads "endscreen" 2 s later.
+    // With seed 3 the two groups still touch after the drop: the first player's dash takes the second's four
+    // avatars, which ends the round before 29.7 s and loads "endscreen" 2 s later.
     const string Steal = Maingame + "\nwait 23.3\npress keyboard w\nrelease keyboard w\nwait 0.6\nwait 3.9";
 
     /// <summary>Runs the start from static state as a new process has it; returns the screens, the last one with the
