@@ -308,7 +308,7 @@ namespace UnityEngine
             SceneManager.Loaded(new Scene { name = name });
         }
 
-        public static IEnumerable<GameObject> Live() => objects.Where(o => !o.destroyed && o.activeInHierarchy);
+        public static IEnumerable<GameObject> Live() => objects.Where(o => o.activeInHierarchy);
 
         internal static List<GameObject> Tree(GameObject root) =>
             root.transform.children.SelectMany(c => Tree(c.gameObject)).Prepend(root).ToList();
@@ -329,7 +329,7 @@ namespace UnityEngine
         /// <summary>Calls the named method, private or public, on every behaviour of a live active object.</summary>
         internal static void Send(GameObject target, string name, object value)
         {
-            if (!target.destroyed && target.activeInHierarchy && objects.Contains(target))
+            if (target.activeInHierarchy && objects.Contains(target))
                 foreach (var b in target.components.OfType<MonoBehaviour>().ToList()) Call(b, name, value);
         }
 
