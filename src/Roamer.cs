@@ -72,7 +72,7 @@ public class Roamer : MonoBehaviour
             sprite.color = color;
             particlesmain.startColor = color;
             player = true;
-            if (canCollide)
+            if (!canCollide)
             {
                 gameObject.layer = 3;
             }

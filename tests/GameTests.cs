@@ -71,6 +71,8 @@ public class GameTests
         Assert.Equal(new[] { "Keyboard1", "Keyboard2", "Controller" }, PlayerInput.all.Select(p => p.currentControlScheme));
         Assert.Equal(3, Players().Select(p => p.playercolor).Distinct().Count());
         Assert.Equal(5, manager.colorsavailable.Count);
+        // Until the drop an avatar starts on layer 3, where it passes the others.
+        Assert.All(Players(), p => Assert.Equal(3, p.transform.GetChild(0).gameObject.layer));
         // The gamepad joined with the dash button, so it dashed at once.
         Assert.Contains("scale (1.50, 1.50)", screens[3]);
         Assert.Contains("gamepad1 motors 0.24 0.71", screens[3]);
