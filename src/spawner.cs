@@ -89,10 +89,8 @@ public class spawner : MonoBehaviour
                     GameObject spawnedplayerobj = spawnedplayer.gameObject;
                     player script = spawnedplayerobj.GetComponent<player>();
 
-                    // The exclusive upper bound of Count - 1 means the last index in the pool is
-                    // never picked while more than one remains; with one left, Range(0, 0) returns
-                    // 0.
-                    int color = manager.colorsavailable[UnityEngine.Random.Range(0, manager.colorsavailable.Count - 1)];
+                    // The upper bound is exclusive, so any index in the pool can be picked.
+                    int color = manager.colorsavailable[UnityEngine.Random.Range(0, manager.colorsavailable.Count)];
                     // Taken out of the pool so two players never share a colour.
                     manager.colorsavailable.Remove(color);
                     script.playercolor = colors[color];
@@ -105,6 +103,7 @@ public class spawner : MonoBehaviour
                     }
 
                     playbutton.SendMessage("AddPlayer");
+                    return;
                 }
             }
         }
