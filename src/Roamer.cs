@@ -319,4 +319,9 @@ public class Roamer : MonoBehaviour
     {
         scenechanged = true;
     }
+
+    private void OnDestroy()
+    {
+        SceneManager.activeSceneChanged -= OnSceneWasChanged;
+    }
 }

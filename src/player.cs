@@ -162,6 +162,10 @@ public class player : MonoBehaviour
         people = 1;
     }
 
+    void OnDestroy(){
+        SceneManager.activeSceneChanged -= OnSceneWasChanged;
+    }
+
     public void AddData(){
         // Eliminated players report when they died. Survivors report -1 if time had not run out,
         // and the current time otherwise, which sorts above every earlier death.

@@ -119,4 +119,10 @@ public class spawner : MonoBehaviour
             playbutton = GameObject.FindGameObjectWithTag("playbutton");
         }
     }
+
+    private void OnDestroy()
+    {
+        listener.Dispose();
+        SceneManager.sceneLoaded -= OnSceneWasChanged;
+    }
 }

@@ -352,6 +352,7 @@ namespace UnityEngine
         {
             foreach (var o in Tree(root))
             {
+                if (o.awake) o.components.OfType<MonoBehaviour>().ToList().ForEach(b => Call(b, "OnDestroy", null));
                 o.destroyed = true;
                 objects.Remove(o);
                 o.components.OfType<PlayerInput>().ToList().ForEach(p => PlayerInput.all.Remove(p));
