@@ -30,7 +30,7 @@ public class pplspawner : MonoBehaviour
         }
         else if (timeroffset < 21)
         {
-            Instantiate(ppl, new Vector2(Random.Range(-10.25f, 10.25f), Random.Range(-2.5f, 2.5f)), Quaternion.Euler(0, 0, Random.Range(0f, 360f)), this.gameObject.transform);
+            Instantiate(ppl, new Vector2(Random.Range(-10.25f, 10.25f), Random.Range(-2.5f, 2.5f)), Quaternion.Euler(0, 0, Random.Range(0f, 360f)), transform);
 
             timeroffset += spb;
     

@@ -6,7 +6,7 @@ public class timer : MonoBehaviour
 {
     [SerializeField] private TextMeshPro text;
     [SerializeField] private float secondsinround;
-    [SerializeField] private UnityEngine.AudioSource collectathon;
+    [SerializeField] private AudioSource collectathon;
 
     private float starttime;
     private float oldtime;
@@ -18,7 +18,7 @@ public class timer : MonoBehaviour
     {
         oldtime = time;
         time = collectathon.time;
-        manager.time = time;;
+        manager.time = time;
 
         // Floor of the negated time changes only when time crosses a whole second, so the text is
         // rebuilt once per second.
