@@ -23,17 +23,7 @@ public class spawner : MonoBehaviour
         // With no players yet, all eight colour indices are returned to the pool.
         if (manager.players == 0)
         {
-            List<int> defcolors = new List<int>();
-            defcolors.Add(0);
-            defcolors.Add(1);
-            defcolors.Add(2);
-            defcolors.Add(3);
-            defcolors.Add(4);
-            defcolors.Add(5);
-            defcolors.Add(6);
-            defcolors.Add(7);
-
-            manager.colorsavailable = defcolors;
+            manager.colorsavailable = new List<int> { 0, 1, 2, 3, 4, 5, 6, 7 };
         }
 
         listener = InputSystem.onEvent
@@ -86,8 +76,7 @@ public class spawner : MonoBehaviour
                     }
 
                     PlayerInput spawnedplayer = PlayerInput.Instantiate(player, -1, controlScheme.name, -1, device);
-                    GameObject spawnedplayerobj = spawnedplayer.gameObject;
-                    player script = spawnedplayerobj.GetComponent<player>();
+                    player script = spawnedplayer.GetComponent<player>();
 
                     // The upper bound is exclusive, so any index in the pool can be picked.
                     int color = manager.colorsavailable[UnityEngine.Random.Range(0, manager.colorsavailable.Count)];
